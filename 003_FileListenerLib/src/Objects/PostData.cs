@@ -1,4 +1,4 @@
-namespace TalmeTo.Objects
+namespace FileListenerLib.Objects
 {
     
     class PostData
@@ -13,8 +13,7 @@ namespace TalmeTo.Objects
             this.FileContent = fc;
         }
         /// <summary>
-        /// Only one placeholder is read: when the pattern holds {lot}, the method returns before
-        /// {machine} is looked at.
+        /// Reads Lot and Machine from the file name where the pattern holds {lot} and {machine}.
         /// </summary>
         public void LoadPotentialDatas(string fileName,string patternOfFile)
         {
@@ -27,7 +26,6 @@ namespace TalmeTo.Objects
                 // Example: pattern "{lot}.Y000001.VALST.txt" and file "123456.Y000001.VALST.txt"
                 // give start 0, end 6, so Lot is "123456".
                 this.Lot = fileNameOnly.Substring(pos1, (pos2-pos1) );
-                return;
             }
 
             if (patternOfFile.Contains("{machine}"))
