@@ -43,6 +43,8 @@ namespace TalmeTo
             safeDLC.NonAPIset();
 
             InitializeComponent();
+            repertoire_depart_txt.LostFocus += CheckPath;
+            repertoire_destination_txt.LostFocus += CheckPath;
             GetList();
         }
         private void GetList()
@@ -65,10 +67,10 @@ namespace TalmeTo
             }
         }
         /// <summary>
-        /// Runs on focus loss of both folder boxes; an empty box is allowed so the user can clear
-        /// it, any other non-existent path is wiped.
+        /// Runs on focus loss of the folder boxes of each page; an empty box is allowed so the user
+        /// can clear it, any other non-existent path is wiped.
         /// </summary>
-        private void CheckPath(Object sender, RoutedEventArgs e)
+        internal static void CheckPath(Object sender, RoutedEventArgs e)
         {
             TextBox tb = (TextBox)sender;
             if (tb.Text != "" && !Directory.Exists(tb.Text))
@@ -155,10 +157,8 @@ namespace TalmeTo
                 {
                     if (!(bool)Application.Current.Properties["withService"])
                     {
-                        // The logger is hooked after CreateWatcher, so messages raised while
-                        // creating are not routed to the log.
-                        dlc.CreateWatcher();
                         dlc.LoggerEvent += Global.OnLogReceived;
+                        dlc.CreateWatcher();
                     }
                     else
                     {

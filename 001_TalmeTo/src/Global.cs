@@ -96,12 +96,12 @@ namespace TalmeTo
                 System.Globalization.CultureInfo.CreateSpecificCulture("en-US"));
             string strToAdd = dt_str + " - " + s + "\n";
 
-            // Once the log passes 30000 chars, everything from char 30000 on is cut before
-            // appending, so the oldest text is kept and newer lines are the ones dropped.
+            // Once the log passes 30000 chars, the oldest text is cut before appending, so the
+            // newest 30000 chars are kept.
             int max = 30000;
             if(log.Length > max)
             {
-                log.Remove(max, log.Length - max);
+                log.Remove(0, log.Length - max);
             }
 
             log.Append(strToAdd);
@@ -211,11 +211,8 @@ namespace TalmeTo
             {
                 Writefile(save_file.FileName);
                 file = save_file.FileName;
-
+                mwd.Title = GetTitle() + " - " + save_file.FileName;
             }
-            // Runs even when the dialog was cancelled, so the title then shows the dialog's empty
-            // or previous name.
-            mwd.Title = GetTitle() + " - " + save_file.FileName;
         }
 
         public static void Readfile(string filename)

@@ -126,7 +126,7 @@ namespace TalmeTo.Classes.GalbeRio
                         if (instanceOp.GetMode() == Options.ListenMode.Adressed)
                             toSend = "Galberio{{}\"values\":[{{}\"numInstrument\":" + numInstrument + ",\"value\" : \"" + value + "\"{}}]{}}\r";
                         else
-                            toSend = value;
+                            toSend = value + "\r";
                         break;
                     case "DMX-3":
                         // Lines without "MW" after the first space produce nothing to type.
