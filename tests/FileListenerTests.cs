@@ -59,11 +59,11 @@ namespace TalmeTo.Tests
             }
         }
 
-        private void Listen(string pattern, bool readOnlyLastLine = false, int lotPos = 0)
+        private void Listen(string pattern, bool readOnlyLastLine = false, int lotPos = 0, bool readSameFile = false)
         {
             // Built as Global.Readfile builds it.
             listener = new FileListener("fl1", new Piece("piece1", ""), new Import("import1", "", "piece1"),
-                folder, pattern, false, lotPos, readOnlyLastLine, false);
+                folder, pattern, readSameFile, lotPos, readOnlyLastLine, false);
             listener.LoggerEvent += (sender, e) => { lock (logs) logs.Add(e.Log); };
             listener.CreateWatcher();
         }
@@ -131,6 +131,21 @@ namespace TalmeTo.Tests
 
             Assert.True(Wait.Until(() => !File.Exists(Path.Combine(folder, "L2.txt"))));
             Assert.Single(posts);
+        }
+
+        [Fact]
+        public void ReadSameFile_SendsEachChangeAndKeepsTheFile()
+        {
+            GlobalLib.suppressFiles = true;
+            GlobalLib.suppressAfter = 0;
+            Listen("keyence.csv", readSameFile: true);
+
+            Wait.Land(folder, "keyence.csv", "1;4.2\n");
+            Assert.True(Wait.Until(() => posts.Count == 1));
+            File.AppendAllText(Path.Combine(folder, "keyence.csv"), "2;4.3\n");
+
+            Assert.True(Wait.Until(() => posts.Count == 2));
+            Assert.True(File.Exists(Path.Combine(folder, "keyence.csv")));
         }
 
         [Fact]

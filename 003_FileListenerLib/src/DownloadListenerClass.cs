@@ -51,11 +51,8 @@ namespace FileListenerLib
 
         public void StopWatcher()
         {
-            if (watcher != null)
-            {
-                watcher.Dispose();
-                watcher = null;
-            }
+            watcher?.Dispose();
+            watcher = null;
         }
 
         private void OnCreated(object sender, FileSystemEventArgs e)

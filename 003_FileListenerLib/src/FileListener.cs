@@ -84,11 +84,8 @@ namespace FileListenerLib
 
         public void StopWatcher()
         {
-            if (watcher != null)
-            {
-                watcher.Dispose();
-                watcher = null;
-            }
+            watcher?.Dispose();
+            watcher = null;
         }
 
         private async void OnFileEvent(object sender, FileSystemEventArgs e)

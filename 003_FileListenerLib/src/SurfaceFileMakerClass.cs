@@ -45,11 +45,8 @@ namespace FileListenerLib
 
         public void StopWatcher()
         {
-            if (watcher != null)
-            {
-                watcher.Dispose();
-                watcher = null;
-            }
+            watcher?.Dispose();
+            watcher = null;
         }
 
         /// <summary>
