@@ -97,6 +97,17 @@ namespace TalmeTo.Tests
         }
 
         [Fact]
+        public void PlaceholderEndingThePattern_RunsToTheEndOfTheName()
+        {
+            Listen("report_{lot}");
+
+            Wait.Land(folder, "report_L9", "3.3");
+
+            Assert.True(Logged("report_L9 sent"));
+            Assert.Equal("L9", Assert.Single(posts)["Lot"]);
+        }
+
+        [Fact]
         public void ReadOnlyLastLine_SendsTheLastLineAndItsLotField()
         {
             Listen("keyence{n}.csv", readOnlyLastLine: true, lotPos: 2);

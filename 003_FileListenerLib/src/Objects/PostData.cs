@@ -49,8 +49,9 @@ namespace FileListenerLib.Objects
             //prend la partie du pattern qui est situé après le caractère envoyé en parametre
             var patternAfter = patternOfFile.Substring(patternOfFile.IndexOf(value)+value.Length);
             //Si le pattern ne contient pas de { => c'est qu'il etait à la fin.
+            // With nothing after it, the placeholder runs to the end of the name.
             if (!patternAfter.Contains("{"))
-                return fileName.IndexOf(patternAfter);
+                return patternAfter == "" ? fileName.Length : fileName.IndexOf(patternAfter);
             //sinon on cherche les { donc puisqu'il n'y a pas de { on retourne la position de la fin de notre caractère.
             patternAfter = patternAfter.Substring(0,patternAfter.IndexOf("{"));
             //meme procédé on retourne la position de la fin de notre caractère.
