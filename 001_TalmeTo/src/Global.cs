@@ -173,6 +173,7 @@ namespace TalmeTo
             {
                 HardReset();
                 Initialize();
+                file = "";
             }
         }
         public static void Ouvrir()
@@ -187,7 +188,9 @@ namespace TalmeTo
         }
         public static void Ouvrir(string filename)
         {
-            Readfile(filename);
+            // A file that can't be read leaves the defaults, which Save must not write over it.
+            if (!Readfile(filename))
+                filename = "";
             file = filename;
             mwd.Title = GetTitle() + " - " + filename;
         }
@@ -215,7 +218,7 @@ namespace TalmeTo
             }
         }
 
-        public static void Readfile(string filename)
+        public static bool Readfile(string filename)
         {
             // Watchers from the previous file must be stopped before the lists are replaced, or
             // they would keep running unreferenced.
@@ -244,9 +247,9 @@ namespace TalmeTo
                                     doc.repertoire_destination = reader.GetAttribute("FolderDestination");
                                     doc.nom_fichier = reader.GetAttribute("filename");
                                     doc.nom_extension = reader.GetAttribute("fileExtension");
-                                    // ReadInnerXml advances the reader past the element, so the
-                                    // attributes must be read before this call.
-                                    doc.text = reader.ReadInnerXml();
+                                    // ReadElementContentAsString advances the reader past the
+                                    // element, so the attributes must be read before this call.
+                                    doc.text = reader.ReadElementContentAsString();
                                     list_dlc.Add(doc);
 
                                     break;
@@ -381,6 +384,7 @@ namespace TalmeTo
                         d.CreateWatcher();
                     }
                 }
+                return true;
             }
             catch (Exception e)
             {
@@ -399,6 +403,7 @@ namespace TalmeTo
                     new SurfaceFileMakerClass()
                 };
                 Global.list_fileListener = new ObservableCollection<FileListener>();
+                return false;
             }
         }
 
