@@ -78,7 +78,7 @@ namespace TalmeTo.Classes.GalbeRio
                         serverStream.Dispose();
                         continue;
                     }
-                    if (!SteinProcessExited)
+                    if (!SteinProcessExited && !SteinProcess.HasExited)
                     {
                         // A running helper is killed before new settings are applied; the pause
                         // gives it time to release the serial port.
@@ -87,9 +87,15 @@ namespace TalmeTo.Classes.GalbeRio
                     }
 
 
+                    // The previous instrument's port is closed once the new settings parse, so it
+                    // stops typing and the same port can be opened again.
+                    var previousPort = Options.Instance.GetPortCom();
                     //On traite le payload que l'on vient de recevoir
                     if (SuperParser.ParseDataFromLine(messagereceived))
+                    {
+                        previousPort?.Close();
                         StartListening();
+                    }
 
                     else
                         Global.WriteLine("Parametre non correct la configuration reste la même");

@@ -1,5 +1,6 @@
 using System;
 using System.IO.Ports;
+using System.Text.RegularExpressions;
 
 namespace TalmeTo.Classes.GalbeRio
 {
@@ -90,7 +91,8 @@ namespace TalmeTo.Classes.GalbeRio
                 switch (instanceOp.GetInstrumentName())
                 {
                     case "RawData":
-                        toSend = indata + "\r";
+                        // Braces in the line are typed as themselves, as "{{}" and "{}}".
+                        toSend = Regex.Replace(indata, "[{}]", "{$0}") + "\r";
                         break;
                     case "M400":
                         var count = 0;
@@ -147,7 +149,7 @@ namespace TalmeTo.Classes.GalbeRio
                         toSend = value + "\r";
                         break;
                     default:
-                        toSend = indata + "\r";
+                        toSend = Regex.Replace(indata, "[{}]", "{$0}") + "\r";
                         break;
                 }
 
