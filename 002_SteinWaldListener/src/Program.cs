@@ -41,8 +41,9 @@ namespace SteinWaldListener
             {
                 double value=0.1;
                 // A nonzero result counts as success here. The port string fixes 9600 baud, no
-                // parity, 8 data bits and 1 stop bit.
-                if (HINET_Init2(com + ":9600,n,8,1")!=0)
+                // parity, 8 data bits and 1 stop bit. The port is initialised again before each
+                // reading; the loop ends only when initialisation fails or an exception occurs.
+                while (HINET_Init2(com + ":9600,n,8,1")!=0)
                 {
                     HINET_Reset(0);
                     Console.WriteLine("Waiting for a pedal press!");
@@ -56,14 +57,8 @@ namespace SteinWaldListener
                                      "\r";
                     Console.WriteLine("SteinWald data - isOk: " + res + " - value :" + steinWaldMessage);
                     SendKeys.SendWait(steinWaldMessage);
-                    // Each reading calls this method again, which re-initialises the port. The
-                    // loop ends only when initialisation fails or an exception occurs.
-                    DoSteinWaldBullShit(com,channel);
                 }
-                else
-                {
-                    SendKeys.SendWait("Unable to init steinwald is a steinwald truly connected?");
-                }
+                SendKeys.SendWait("Unable to init steinwald is a steinwald truly connected?");
             }
             catch (Exception ex)
             {
