@@ -20,11 +20,10 @@ namespace SteinWaldListener
                 // With fewer than two arguments, indexing throws and the catch prints it and waits
                 // for a key.
                 var com = args[0];
-                // A missing or non-numeric channel leaves 0, which DoSteinWaldBullShit raises to
-                // 1.
+                // A missing or non-numeric channel leaves 0, which ListenToSteinWald raises to 1.
                 int.TryParse(args[1], out var channel);
                 Console.WriteLine("Main : " + com + ", " + channel);
-                DoSteinWaldBullShit(com, channel);
+                ListenToSteinWald(com, channel);
             }
             catch (Exception ex)
             {
@@ -33,7 +32,7 @@ namespace SteinWaldListener
             }
         }
 
-        private static int DoSteinWaldBullShit(string com, int channel)
+        private static int ListenToSteinWald(string com, int channel)
         {
             channel = channel < 1 ? 1 : channel;
             int res = 0;
