@@ -145,8 +145,7 @@ namespace TalmeTo.Classes.GalbeRio
                             toSend = sign + value + "\r";
                         break;
                     case "D50S":
-                        value = indata;
-                        toSend = value + "\r";
+                        toSend = indata + "\r";
                         break;
                     default:
                         toSend = Regex.Replace(indata, "[{}]", "{$0}") + "\r";
@@ -154,7 +153,7 @@ namespace TalmeTo.Classes.GalbeRio
                 }
 
                 // Runs on the whole string, so braces already escaped above stay as they are.
-                toSend = EvadeSpecialCharacter(toSend);
+                toSend = EscapeSpecialCharacters(toSend);
                 return toSend;
             }
             catch (Exception ex)
@@ -165,10 +164,10 @@ namespace TalmeTo.Classes.GalbeRio
         }
 
         //Entoure d'accolades les caractères spéciaux de SendKeys
-        private static string EvadeSpecialCharacter(string toBeRet)
+        private static string EscapeSpecialCharacters(string text)
         {
             var result = "";
-            foreach (var character in toBeRet)
+            foreach (var character in text)
             {
                 switch (character)
                 {
