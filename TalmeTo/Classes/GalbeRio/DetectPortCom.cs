@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics.Eventing.Reader;
 using System.IO.Ports;
 
 namespace TalmeTo.Classes.GalbeRio
@@ -30,7 +29,7 @@ namespace TalmeTo.Classes.GalbeRio
                 try
                 {
                     Global.WriteLine("Trying to open Port " + port);
-                    SerialPort sp2 = new SerialPort(port)
+                    SerialPort serialPort = new SerialPort(port)
                     {
                         BaudRate = 9600,
                         Parity = Parity.None,
@@ -40,10 +39,10 @@ namespace TalmeTo.Classes.GalbeRio
                     };
                     // Opening then closing at once only checks the port is free; the first port
                     // that opens is returned.
-                    sp2.Open();
-                    sp2.Close();
+                    serialPort.Open();
+                    serialPort.Close();
                     Global.WriteLine(port + " opened listening on it");
-                    return sp2.PortName;
+                    return serialPort.PortName;
                 }
                 catch(Exception ex)
                 {

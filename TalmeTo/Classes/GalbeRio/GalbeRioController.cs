@@ -28,21 +28,21 @@ namespace TalmeTo.Classes.GalbeRio
             alive = true; //On initialise la boucle infini à true.
             
         }
-        Thread thread1;
+        Thread serverThread;
         Process SteinProcess;
         public bool LaunchOrRelaunch()
         {
             SteinProcess = new Process();
             
             // The pipe server runs on its own thread because WaitForConnection and ReadLine block.
-            thread1 = new Thread(StartServer);
-            thread1.Start();//On lance le thread secondaire de maniere asynchrone.
+            serverThread = new Thread(StartServer);
+            serverThread.Start();//On lance le thread secondaire de maniere asynchrone.
             // The helper path depends on the current directory, not on the executable's folder.
             SteinProcess.StartInfo.FileName = Path.Combine(Environment.CurrentDirectory,@"SteinWald\SteinWaldListener.exe");
             // Needed so Exited fires and SteinProcessExited becomes true again once the helper
             // ends.
             SteinProcess.EnableRaisingEvents = true;
-            SteinProcess.Exited += (SteinProcess_Exited); ;
+            SteinProcess.Exited += SteinProcess_Exited;
             SteinProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
             SteinProcess.StartInfo.CreateNoWindow = false;
             return true;
@@ -71,7 +71,7 @@ namespace TalmeTo.Classes.GalbeRio
                     string messagereceived = sr.ReadLine();
                     // A client that connects and sends nothing, or an empty line, is dropped
                     // without touching the current configuration.
-                    if (messagereceived == "" || messagereceived == string.Empty || messagereceived == null)
+                    if (string.IsNullOrEmpty(messagereceived))
                     {
                         sr.Close();
                         serverStream.Close();
