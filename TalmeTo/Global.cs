@@ -35,7 +35,7 @@ namespace TalmeTo
         public static string apiAdress;
 
         /// <summary>
-        /// Funct initialize app
+        /// Initializes the app
         /// </summary>
         public static void Initialize()
         {
@@ -308,10 +308,10 @@ namespace TalmeTo
                                     {
                                         // Older files marked this with IsKeyence; it stands in
                                         // when ReadSameFile is not "true".
-                                        readSameFile = (reader.GetAttribute("IsKeyence") == "true" ? true : false);
+                                        readSameFile = reader.GetAttribute("IsKeyence") == "true";
                                     }
-                                    bool readOnlyLastLine = reader.GetAttribute("ReadOnlyLastLine") == "true" ? true : false;
-                                    bool sendWhenEmpty = reader.GetAttribute("SendWhenEmpty") == "true" ? true : false;
+                                    bool readOnlyLastLine = reader.GetAttribute("ReadOnlyLastLine") == "true";
+                                    bool sendWhenEmpty = reader.GetAttribute("SendWhenEmpty") == "true";
                                     FileListener f = new FileListener(
                                         id, //id
                                         new Piece(piece_id, ""), //object piece
@@ -345,7 +345,7 @@ namespace TalmeTo
                                     string suppressAfter = reader.GetAttribute("suppressAfter");
                                     // A missing suppressAfter keeps the current value; a
                                     // non-numeric one throws and ends the load through the catch.
-                                    GlobalLib.suppressAfter = suppressAfter == null ? GlobalLib.suppressAfter : int.Parse(reader.GetAttribute("suppressAfter"));
+                                    GlobalLib.suppressAfter = suppressAfter == null ? GlobalLib.suppressAfter : int.Parse(suppressAfter);
 
                                     //Ici, si service
                                     if ((bool)Application.Current.Properties["withService"])
