@@ -77,7 +77,7 @@ namespace TalmeTo
         }
 
 
-        public void ViewAPiExporter()
+        public void ViewAPIExporter()
         {
             this.main_page.Content = new APIExporter();
         }

@@ -20,7 +20,7 @@ namespace TalmeTo
 
         private void APIExporter_Click(object sender, RoutedEventArgs e)
         {
-            Global.mwd.ViewAPiExporter();
+            Global.mwd.ViewAPIExporter();
         }
 
         private void Surfaces_Click(object sender, RoutedEventArgs e)
