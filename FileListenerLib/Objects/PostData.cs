@@ -7,10 +7,10 @@ namespace FileListenerLib.Objects
         public string FileContent;
         public string Lot;
         public string Machine;      
-        public PostData( string i, string fc)
+        public PostData(string importId, string fileContent)
         {
-            this.ImportId = i;
-            this.FileContent = fc;
+            this.ImportId = importId;
+            this.FileContent = fileContent;
         }
         /// <summary>
         /// Reads Lot and Machine from the file name where the pattern holds {lot} and {machine}.
